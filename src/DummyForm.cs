@@ -257,9 +257,9 @@ namespace ふせん{
 			data = Data.Deserialize();
 			config = Config.Deserialize();
 			drawer = new TagDrawer(config);
-			string exePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+			string exePath = Path.GetDirectoryName(Application.ExecutablePath);
 			tagsDir = Path.Combine(exePath, "tags");
-			int build = Process.GetCurrentProcess().MainModule.FileVersionInfo.FileBuildPart;
+			int build = FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileBuildPart;
 			notifyIcon1.Text = "ふせん build-" + build;
 			notifyIcon1.Visible = true;
 		}
@@ -314,7 +314,7 @@ namespace ふせん{
 		private void DummyForm_FormClosing(object sender, FormClosingEventArgs e){
 			notifyIcon1.Dispose();
 			foreach (TagForm form in tagForms){
-				form.Dispose();
+				form.Close();
 			}
 			data.WindowHandle = 0;
 			data.Serialize();
@@ -438,15 +438,15 @@ namespace ふせん{
 		}
 
 		private void 実行ファイルのあるフォルダを開くMToolStripMenuItem_Click(object sender, EventArgs e){
-			Process.Start(Path.GetDirectoryName(Application.ExecutablePath));
+			Toolkit.Shell.Open(Path.GetDirectoryName(Application.ExecutablePath));
 		}
 
 		private void 配布サイトを開くWToolStripMenuItem_Click(object sender, EventArgs e){
-			Process.Start("http://downloads.example/stickynotes/");
+			Toolkit.Shell.Open("http://downloads.example/stickynotes/");
 		}
 
 		private void 作者へメールを送るEToolStripMenuItem_Click(object sender, EventArgs e){
-			Process.Start("http://contact.example:24497/site/mail/");
+			Toolkit.Shell.Open("http://contact.example:24497/site/mail/");
 		}
 
 		private void ネットワーク更新設定OToolStripMenuItem_Click(object sender, EventArgs e){

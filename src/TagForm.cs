@@ -214,7 +214,7 @@ namespace ふせん
 				{
 					// 関連付けされてるエディタを起動する(存在しなければ notepad.exe)
 					string tmpFileName = Path.Combine(
-						Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName),
+						Path.GetDirectoryName(Application.ExecutablePath),
 						"tmp");
 					// A '$' is appended until the name is free (tmp.txt taken gives tmp$.txt), so
 					// an existing file is never overwritten or deleted.
@@ -250,7 +250,7 @@ namespace ふせん
 						}
 						else
 						{
-							Process.Start(FileName);	// 放って置いたら編集プログラムが起動するかも
+							Shell.Open(FileName);	// 放って置いたら編集プログラムが起動するかも
 						}
 					}
 
@@ -288,7 +288,7 @@ namespace ふせん
 					}
 					catch (System.ComponentModel.Win32Exception)
 					{
-						Process.Start(FileName);
+						Shell.Open(FileName);
 					}
 					break;
 				}
