@@ -156,7 +156,8 @@ namespace Fusen.Tests
 				Harness.Pump(() => Harness.Get<string>(note, "text") == "もっと長い一行です");
 				Assert.True(note.ClientSize.Width > before.Width);
 
-				File.Move(Harness.Note(0), Harness.Note(5));
+				// A shell rename: Mono's File.Move links and unlinks.
+				Process.Start("mv", Harness.Note(0) + " " + Harness.Note(5)).WaitForExit();
 				Harness.Pump(() => note.TagData.FileName == "005.txt");
 
 				File.WriteAllText(Harness.Note(1), "新");
