@@ -81,7 +81,7 @@ namespace ふせん
 			// 
 			this.fontButton.Location = new System.Drawing.Point(140, 12);
 			this.fontButton.Name = "fontButton";
-			this.fontButton.Size = new System.Drawing.Size(220, 21);
+			this.fontButton.Size = new System.Drawing.Size(220, 23);
 			this.fontButton.Click += new System.EventHandler(this.fontButton_Click);
 			// 
 			// fontColorLabel
@@ -95,7 +95,7 @@ namespace ふせん
 			// 
 			this.fontColorButton.Location = new System.Drawing.Point(140, 40);
 			this.fontColorButton.Name = "fontColorButton";
-			this.fontColorButton.Size = new System.Drawing.Size(220, 21);
+			this.fontColorButton.Size = new System.Drawing.Size(220, 23);
 			this.fontColorButton.Click += new System.EventHandler(this.fontColorButton_Click);
 			// 
 			// decorationColorLabel
@@ -109,7 +109,7 @@ namespace ふせん
 			// 
 			this.decorationColorButton.Location = new System.Drawing.Point(140, 68);
 			this.decorationColorButton.Name = "decorationColorButton";
-			this.decorationColorButton.Size = new System.Drawing.Size(220, 21);
+			this.decorationColorButton.Size = new System.Drawing.Size(220, 23);
 			this.decorationColorButton.Click += new System.EventHandler(this.decorationColorButton_Click);
 			// 
 			// tagColorLabel
@@ -123,7 +123,7 @@ namespace ふせん
 			// 
 			this.tagColorButton.Location = new System.Drawing.Point(140, 96);
 			this.tagColorButton.Name = "tagColorButton";
-			this.tagColorButton.Size = new System.Drawing.Size(220, 21);
+			this.tagColorButton.Size = new System.Drawing.Size(220, 23);
 			this.tagColorButton.Click += new System.EventHandler(this.tagColorButton_Click);
 			// 
 			// decorationTypeLabel
@@ -304,7 +304,7 @@ namespace ふせん
 			this.MinimizeBox = false;
 			this.Name = "ConfigForm";
 			this.ShowInTaskbar = false;
-			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "ふせん：設定";
 			((System.ComponentModel.ISupportInitialize)(this.marginWidthNumericUpDown)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.marginHeightNumericUpDown)).EndInit();

@@ -25,9 +25,13 @@ namespace Toolkit.Forms
 			Control = control;
 		}
 
+		/// <summary>
+		/// The client area on the screen: what shows of a borderless form (Mono counts a border
+		/// in Bounds that it does not draw).
+		/// </summary>
 		public override Rectangle Bounds
 		{
-			get { return Control.Bounds; }
+			get { return Control.RectangleToScreen(Control.ClientRectangle); }
 		}
 
 		public override bool Visible
@@ -70,7 +74,9 @@ namespace Toolkit.Forms
 				if (moving || !Enable)
 					return;
 				moving = true;
-				form.Location = Snap(form.Bounds);
+				Rectangle client = form.RectangleToScreen(form.ClientRectangle);
+				Point snapped = Snap(client);
+				form.Location += new Size(snapped.X - client.X, snapped.Y - client.Y);
 				moving = false;
 			};
 		}

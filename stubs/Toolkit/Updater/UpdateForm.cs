@@ -50,7 +50,7 @@ namespace Toolkit.Updater
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "ネットワーク更新";
 			this.Shown += new System.EventHandler(this.UpdateForm_Shown);
 			this.ResumeLayout(false);
