@@ -104,16 +104,17 @@ namespace Fusen.Tests
 		}
 
 		/// <summary>
-		/// Answers the next modal window whose type name is given, while the caller's dialog runs.
+		/// Answers the next modal window whose type name is given, once it is ready, while the
+		/// caller's dialog runs.
 		/// </summary>
-		public static void Answer(string typeName, Action<Form> answer)
+		public static void Answer(string typeName, Action<Form> answer, Func<Form, bool> ready = null)
 		{
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += delegate
 			{
 				foreach (Form f in Application.OpenForms)
 				{
-					if (f.GetType().Name == typeName && f.Visible)
+					if (f.GetType().Name == typeName && f.Visible && (ready == null || ready(f)))
 					{
 						timer.Dispose();
 						answer(f);

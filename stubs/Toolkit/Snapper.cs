@@ -26,12 +26,12 @@ namespace Toolkit.Forms
 		}
 
 		/// <summary>
-		/// The client area on the screen: what shows of a borderless form (Mono counts a border
-		/// in Bounds that it does not draw).
+		/// The control's place with its client size: what shows of a borderless form (Mono counts
+		/// a border in Bounds that it does not draw).
 		/// </summary>
 		public override Rectangle Bounds
 		{
-			get { return Control.RectangleToScreen(Control.ClientRectangle); }
+			get { return new Rectangle(Control.Location, Control.ClientSize); }
 		}
 
 		public override bool Visible
@@ -74,9 +74,7 @@ namespace Toolkit.Forms
 				if (moving || !Enable)
 					return;
 				moving = true;
-				Rectangle client = form.RectangleToScreen(form.ClientRectangle);
-				Point snapped = Snap(client);
-				form.Location += new Size(snapped.X - client.X, snapped.Y - client.Y);
+				form.Location = Snap(new Rectangle(form.Location, form.ClientSize));
 				moving = false;
 			};
 		}
