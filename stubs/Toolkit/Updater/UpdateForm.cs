@@ -94,14 +94,23 @@ namespace Toolkit.Updater
 			using (WebClient client = new WebClient())
 			{
 				client.Proxy = config.Proxy == "" ? null : new WebProxy(config.Proxy);
-				foreach (string line in client.DownloadString(configUrl).Split('\n'))
+				try
 				{
-					string[] item = line.Trim().Split('\t');
-					if (item.Length != 2 || !NeedsUpdate(UpdateRecord, item[0], item[1]))
-						continue;
-					string tmp = Path.Combine(dir, Path.GetFileName(item[0]) + ".new");
-					client.DownloadFile(new Uri(new Uri(configUrl), item[0]), tmp);
-					downloads.Add(new string[] { item[0], item[1], tmp });
+					foreach (string line in client.DownloadString(configUrl).Split('\n'))
+					{
+						string[] item = line.Trim().Split('\t');
+						if (item.Length != 2 || !NeedsUpdate(UpdateRecord, item[0], item[1]))
+							continue;
+						string tmp = Path.Combine(dir, Path.GetFileName(item[0]) + ".new");
+						downloads.Add(new string[] { item[0], item[1], tmp });
+						client.DownloadFile(new Uri(new Uri(configUrl), item[0]), tmp);
+					}
+				}
+				catch
+				{
+					foreach (string[] d in downloads)
+						File.Delete(d[2]);
+					throw;
 				}
 			}
 			if (downloads.Count == 0)
