@@ -67,16 +67,18 @@ namespace Fusen.Tests
 		public void SecondStart_ExitsAtOnce()
 		{
 			Harness.Reset("一");
-			Process first = StartRunning();
+			Process first = StartRunning(), second = null;
 			try
 			{
-				Process second = Start();
+				second = Start();
 				Assert.True(second.WaitForExit(10000));
 				Assert.False(first.HasExited);
 			}
 			finally
 			{
-				first.Kill();
+				foreach (Process p in new[] { first, second })
+					if (p != null && !p.HasExited)
+						p.Kill();
 			}
 		}
 
