@@ -47,7 +47,7 @@ namespace Toolkit.Forms
 	/// </summary>
 	public class Snapper : Component
 	{
-		public const int Distance = 8;
+		private const int Distance = 8;
 
 		private Form form;
 		private bool moving;
@@ -82,7 +82,7 @@ namespace Toolkit.Forms
 		/// <summary>
 		/// The place where a form with these bounds snaps to, or its own place.
 		/// </summary>
-		public Point Snap(Rectangle r)
+		private Point Snap(Rectangle r)
 		{
 			int bestX = Distance + 1, bestY = Distance + 1;
 			int x = r.X, y = r.Y;

@@ -136,7 +136,7 @@ namespace Toolkit.Updater
 		/// <summary>
 		/// A file needs an update when the record has no version for it or another one.
 		/// </summary>
-		public static bool NeedsUpdate(UpdateRecord record, string name, string version)
+		private static bool NeedsUpdate(UpdateRecord record, string name, string version)
 		{
 			return record.GetVersion(name) != version;
 		}
