@@ -485,8 +485,8 @@ namespace ふせん{
 		/// <summary>
 		/// Runs on the UI thread because the watcher's SynchronizingObject is this form. If the
 		/// reload throws, for example while another process still holds the file open, one pool
-		/// thread retries every 500 ms through Invoke until a reload succeeds, so the handler
-		/// itself never blocks.
+		/// thread retries every 500 ms through Invoke until a reload succeeds, for ten seconds at
+		/// most and no longer than the form is open, so the handler itself never blocks.
 		/// </summary>
 		private void fileSystemWatcher1_Changed(object sender, FileSystemEventArgs e){
 			lock (tagForms){
@@ -501,20 +501,25 @@ namespace ふせん{
 					catch (Exception){
 						if (func == null){
 							func = delegate(object arg){
-								for (;;){
+								for (int retry = 0; retry < 20; retry++){
 									Thread.Sleep(500);
 									Exception exc = null;
 									// Invoke marshals the retry back to the UI thread, because
 									// TagForm and tagForms are UI objects; the exception is
 									// carried out through a captured variable.
-									Invoke(new MethodInvoker(delegate(){
-										try{
-											InnerReloadTagFile(tagFileName);
-										}
-										catch (Exception ex){
-											exc = ex;
-										}
-									}));
+									try{
+										Invoke(new MethodInvoker(delegate(){
+											try{
+												InnerReloadTagFile(tagFileName);
+											}
+											catch (Exception ex){
+												exc = ex;
+											}
+										}));
+									}
+									catch (InvalidOperationException){
+										break;	// The form has closed (ObjectDisposedException is one too).
+									}
 									if (exc == null){
 										break;
 									}

@@ -169,6 +169,20 @@ namespace Fusen.Tests
 				Harness.Pump(() => Harness.Notes(form).Count == 1 && note.IsDisposed);
 				Assert.DoesNotContain(Harness.Get<Data>(form, "data").TagDataList, t => t.FileName == "005.txt");
 			});
+
+			// A reload that keeps failing, the file being held open, stops retrying when the
+			// program closes: a retry on the closed form would end the process.
+			FileStream held = null;
+			Harness.Run(form =>
+			{
+				held = new FileStream(Harness.Note(1), FileMode.Open, FileAccess.Write, FileShare.None);
+				held.WriteByte((byte)'!');
+				held.Flush();
+				DateTime until = DateTime.Now.AddSeconds(1);
+				Harness.Pump(() => DateTime.Now > until);
+			});
+			System.Threading.Thread.Sleep(1500);
+			held.Dispose();
 		}
 
 		[Fact]
