@@ -213,8 +213,10 @@ namespace ふせん
 				case 0:
 				{
 					// 関連付けされてるエディタを起動する(存在しなければ notepad.exe)
+					// The lookup file goes to the user's temp folder, which is writable even
+					// where the exe's folder is not.
 					string tmpFileName = Path.Combine(
-						Path.GetDirectoryName(Application.ExecutablePath),
+						Path.GetTempPath(),
 						"tmp");
 					// A '$' is appended until the name is free (tmp.txt taken gives tmp$.txt), so
 					// an existing file is never overwritten or deleted.
