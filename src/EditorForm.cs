@@ -144,10 +144,14 @@ namespace ふせん
 			try
 			{
 				// A missing or unreadable file opens as empty text. FileNotFoundException is an
-				// IOException, so it is caught here too.
+				// IOException, so it is caught here too; a file the user may not read gives
+				// UnauthorizedAccessException.
 				textBox1.Text = File.ReadAllText(owner.FileName);
 			}
 			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
 			{
 			}
 			// Assigning Text sets Modified, so it is cleared here. The title is reset because
@@ -165,7 +169,16 @@ namespace ふせん
 		{
 			// The leading U+FEFF is written as a UTF-8 byte order mark, since WriteAllText
 			// otherwise writes none. ReadAllText strips it again on load.
-			File.WriteAllText(owner.FileName, '\uFEFF' + textBox1.Text);
+			try
+			{
+				File.WriteAllText(owner.FileName, '\uFEFF' + textBox1.Text);
+			}
+			catch (Exception ex)
+			{
+				// A read-only file, for example: the edits stay on screen, still unsaved.
+				MessageBox.Show(this, ex.Message, "保存できませんでした", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 			textBox1.Modified = false;
 			this.Text = MakeTitleText();
 		}
@@ -190,6 +203,8 @@ namespace ふせん
 				if (result == DialogResult.Yes)
 				{
 					上書き保存SToolStripMenuItem_Click(this, null);
+					// A failed save keeps the editor open, as Cancel does.
+					e.Cancel = textBox1.Modified;
 				}
 				else if (result == DialogResult.No)
 				{
