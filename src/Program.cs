@@ -22,8 +22,8 @@ namespace ふせん
 							try
 							{
 								var data = Data.Deserialize();
-								var fokusowane = new Toolkit.Windows.Window(new IntPtr(data.WindowHandle));
-								fokusowane.PostMessage((int)Toolkit.Windows.WindowMessage.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+								var window = new Toolkit.Windows.Window(new IntPtr(data.WindowHandle));
+								window.PostMessage((int)Toolkit.Windows.WindowMessage.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 							}
 							catch
 							{
