@@ -77,9 +77,9 @@ namespace ふせん
 				}
 				else if (config.DecorationType == 2)
 				{
-					int mayuGap = GetHemGap();
-					result.Width += mayuGap * 2;
-					result.Height += mayuGap * 2;
+					int hemGap = GetHemGap();
+					result.Width += hemGap * 2;
+					result.Height += hemGap * 2;
 				}
 
 				// The size never drops below 8x8, even with empty text and small margins.
@@ -123,26 +123,26 @@ namespace ふせん
 				}
 				else if (config.DecorationType == 2)
 				{
-					int mayuGap = GetHemGap();
+					int hemGap = GetHemGap();
 					// The outline is eight copies of the text: four on the axes at the full gap
 					// and four diagonal at half the gap. With integer division, a gap of 1 puts
 					// the diagonal copies at 0, under the text itself.
-					var hemPos = clientRectangle.Location + new Size(0, -mayuGap);
+					var hemPos = clientRectangle.Location + new Size(0, -hemGap);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(-mayuGap, 0);
+					hemPos = clientRectangle.Location + new Size(-hemGap, 0);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(mayuGap, 0);
+					hemPos = clientRectangle.Location + new Size(hemGap, 0);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(0, mayuGap);
+					hemPos = clientRectangle.Location + new Size(0, hemGap);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
 
-					hemPos = clientRectangle.Location + new Size(-mayuGap / 2, -mayuGap / 2);
+					hemPos = clientRectangle.Location + new Size(-hemGap / 2, -hemGap / 2);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(mayuGap / 2, -mayuGap / 2);
+					hemPos = clientRectangle.Location + new Size(hemGap / 2, -hemGap / 2);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(-mayuGap / 2, mayuGap / 2);
+					hemPos = clientRectangle.Location + new Size(-hemGap / 2, hemGap / 2);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
-					hemPos = clientRectangle.Location + new Size(mayuGap / 2, mayuGap / 2);
+					hemPos = clientRectangle.Location + new Size(hemGap / 2, hemGap / 2);
 					g.DrawString(text, font, decoBrush, new Rectangle(hemPos, clientRectangle.Size), format);
 				}
 
