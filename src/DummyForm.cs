@@ -257,8 +257,8 @@ namespace ふせん{
 			data = Data.Deserialize();
 			config = Config.Deserialize();
 			drawer = new TagDrawer(config);
-			string exePath = Path.GetDirectoryName(Application.ExecutablePath);
-			tagsDir = Path.Combine(exePath, "tags");
+			string exeDir = Path.GetDirectoryName(Application.ExecutablePath);
+			tagsDir = Path.Combine(exeDir, "tags");
 			int build = FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileBuildPart;
 			notifyIcon1.Text = "ふせん build-" + build;
 			notifyIcon1.Visible = true;
