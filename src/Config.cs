@@ -54,8 +54,7 @@ namespace ふせん
 		{
 			// This is a shallow copy. UpdateConfig and the font family string are shared with the
 			// original, while ARGB and Size are structs and are copied.
-			Config newConfig = (Config)this.MemberwiseClone();
-			return newConfig;
+			return (Config)this.MemberwiseClone();
 		}
 
 		#region ICloneable メンバ
@@ -84,9 +83,9 @@ namespace ふせん
 			B = c.B;
 		}
 
-		public static explicit operator Color(ARGB b)
+		public static explicit operator Color(ARGB argb)
 		{
-			return Color.FromArgb(b.A, b.R, b.G, b.B);
+			return Color.FromArgb(argb.A, argb.R, argb.G, argb.B);
 		}
 	}
 
